@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using Grasshopper.Kernel;
+using Xunit;
+
+namespace Tests
+{
+  public class SonicGoogleStockTests
+  {
+    SonicGoogleStock.SonicGoogleStock component = new SonicGoogleStock.SonicGoogleStock();
+    List<string> quoted = new List<string> { "GOOG", "AAPL" };
+    List<object>[] none = new List<object>[6];
+
+    List<object>[] Solve(string market, List<string> tickers, object cont)
+    {
+      GH_DataAccess access = new GH_DataAccess(new object[] { market, tickers, cont }, 6);
+      component.Solve(access);
+      return access.Outputs;
+    }
+
+    static void UseFinanceServer()
+    {
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", FinanceServer.FinanceServer.Start(0));
+    }
+
+    [Fact]
+    public void EmptyInputsReturnAndAFailedRequestPublishesTheStoredLists()
+    {
+      Assert.Equal(none, Solve(null, quoted, true));
+      Assert.Equal(none, Solve("NASDAQ", new List<string>(), true));
+      TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+      closed.Start();
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)closed.LocalEndpoint).Port);
+      closed.Stop();
+      Assert.Equal(none, Solve("NASDAQ", quoted, null));
+      Assert.False(component.AwaitExpiry(3000));
+      Assert.All(Solve("NASDAQ", quoted, null), Assert.Empty);
+    }
+
+    [Fact]
+    public void QuotesArriveOnTheSolveAfterTheComponentExpires()
+    {
+      UseFinanceServer();
+      Assert.Equal(none, Solve("NASDAQ", quoted, null));
+      Assert.True(component.AwaitExpiry(10000));
+      List<object>[] expected =
+      {
+        new List<object> { "694653", "22144" },
+        new List<object> { "NASDAQ", "NASDAQ" },
+        new List<object> { "GOOG", "AAPL" },
+        new List<object> { "1050.30", "171.05" },
+        new List<object> { "+10.30", "-2.15" },
+        new List<object> { "0.99", "-1.24" }
+      };
+      Assert.Equal(expected, Solve("NASDAQ", quoted, null));
+    }
+
+    [Fact]
+    public void ContinuousOutputKeepsThePreviousQuotesWhileARequestIsPending()
+    {
+      UseFinanceServer();
+      List<string> other = new List<string> { "MSFT" };
+      Solve("NASDAQ", quoted, null);
+      Assert.True(component.AwaitExpiry(10000));
+      List<object>[] previous = Solve("NASDAQ", quoted, null);
+      Assert.Equal(quoted, previous[2]);
+      Assert.Equal(previous, Solve("NASDAQ", other, true));
+      Assert.True(component.AwaitExpiry(10000));
+      Assert.Equal(other, Solve("NASDAQ", other, true)[2]);
+    }
+  }
+}
