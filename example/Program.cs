@@ -9,8 +9,9 @@ namespace Example
     public static void Main()
     {
       SonicGoogleStock.SonicGoogleStock component = new SonicGoogleStock.SonicGoogleStock();
+      System.Drawing.Bitmap icon = component.ToolbarIcon;
       Console.WriteLine("{0} ({1}) in {2} > {3}, {4}, {5}, icon {6}x{7}", component.Name, component.NickName, component.Category, component.SubCategory,
-        component.Exposure, component.ComponentGuid, component.ToolbarIcon.Width, component.ToolbarIcon.Height);
+        component.Exposure, component.ComponentGuid, icon.Width, icon.Height);
       string line;
       while ((line = Console.ReadLine()) != null)
       {
