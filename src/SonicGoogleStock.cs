@@ -135,7 +135,16 @@ namespace SonicGoogleStock
       // The response body starts with a comment marker; removing it leaves plain JSON array text
       // for JArray.Parse.
       string final2 = final.Replace("// ", "");
-      JArray array = JArray.Parse(final2);
+      JArray array;
+      try
+      {
+        array = JArray.Parse(final2);
+      }
+      catch (Exception)
+      {
+        done = true;
+        return;
+      }
       // Each field is added only when present, so the six output lists can differ in length and
       // stop lining up by index if an entry lacks a key.
       for (int i = 0; i < array.Count; i++)

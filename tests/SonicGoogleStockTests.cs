@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Grasshopper.Kernel;
@@ -19,29 +20,33 @@ namespace Tests
       return access.Outputs;
     }
 
-    static void UseFinanceServer()
-    {
-      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", FinanceServer.FinanceServer.Start(0));
-    }
-
     [Fact]
     public void EmptyInputsReturnAndAFailedRequestPublishesTheStoredLists()
     {
       Assert.Equal(none, Solve(null, quoted, true));
       Assert.Equal(none, Solve("NASDAQ", new List<string>(), true));
-      TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-      closed.Start();
-      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)closed.LocalEndpoint).Port);
-      closed.Stop();
+      TcpListener page = new TcpListener(IPAddress.Loopback, 0);
+      page.Start();
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)page.LocalEndpoint).Port);
       Assert.Equal(none, Solve("NASDAQ", quoted, null));
+      page.AcceptTcpClient().Close();
+      Assert.False(component.AwaitExpiry(3000));
+      Assert.All(Solve("NASDAQ", quoted, null), Assert.Empty);
+      Solve("NASDAQ", quoted, null);
+      using (TcpClient client = page.AcceptTcpClient())
+      {
+        StreamReader reader = new StreamReader(client.GetStream());
+        while (reader.ReadLine() != "") { }
+        new StreamWriter(client.GetStream()) { AutoFlush = true }.Write("HTTP/1.1 200 OK\r\n\r\n<html>");
+      }
       Assert.False(component.AwaitExpiry(3000));
       Assert.All(Solve("NASDAQ", quoted, null), Assert.Empty);
     }
 
     [Fact]
-    public void QuotesArriveOnTheSolveAfterTheComponentExpires()
+    public void QuotesArriveOnTheSolveAfterTheComponentExpiresAndContinuousOutputKeepsThemWhileARequestIsPending()
     {
-      UseFinanceServer();
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", FinanceServer.FinanceServer.Start(0));
       Assert.Equal(none, Solve("NASDAQ", quoted, null));
       Assert.True(component.AwaitExpiry(10000));
       List<object>[] expected =
@@ -54,18 +59,8 @@ namespace Tests
         new List<object> { "0.99", "-1.24" }
       };
       Assert.Equal(expected, Solve("NASDAQ", quoted, null));
-    }
-
-    [Fact]
-    public void ContinuousOutputKeepsThePreviousQuotesWhileARequestIsPending()
-    {
-      UseFinanceServer();
       List<string> other = new List<string> { "MSFT" };
-      Solve("NASDAQ", quoted, null);
-      Assert.True(component.AwaitExpiry(10000));
-      List<object>[] previous = Solve("NASDAQ", quoted, null);
-      Assert.Equal(quoted, previous[2]);
-      Assert.Equal(previous, Solve("NASDAQ", other, true));
+      Assert.Equal(expected, Solve("NASDAQ", other, true));
       Assert.True(component.AwaitExpiry(10000));
       Assert.Equal(other, Solve("NASDAQ", other, true)[2]);
     }

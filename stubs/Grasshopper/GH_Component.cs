@@ -10,7 +10,7 @@ namespace Grasshopper.Kernel
 {
   public enum GH_ParamAccess { item, list }
 
-  public enum GH_Exposure { primary, secondary }
+  public enum GH_Exposure { secondary }
 
   public interface IGH_PreviewArgs
   {
