@@ -36,7 +36,7 @@ namespace Tests
       using (TcpClient client = page.AcceptTcpClient())
       {
         StreamReader reader = new StreamReader(client.GetStream());
-        while (reader.ReadLine() != "") { }
+        while (!string.IsNullOrEmpty(reader.ReadLine())) { }
         new StreamWriter(client.GetStream()) { AutoFlush = true }.Write("HTTP/1.1 200 OK\r\n\r\n<html>");
       }
       Assert.False(component.AwaitExpiry(3000));
