@@ -151,33 +151,27 @@ namespace SonicGoogleStock
       {
         if (array[i]["id"] != null)
         {
-          string id = array[i]["id"].ToString();
-          ids.Add(id);
+          ids.Add(array[i]["id"].ToString());
         }
         if (array[i]["t"] != null)
         {
-          string name = array[i]["t"].ToString();
-          companies.Add(name);
+          companies.Add(array[i]["t"].ToString());
         }
         if (array[i]["e"] != null)
         {
-          string stock = array[i]["e"].ToString();
-          stocks.Add(stock);
+          stocks.Add(array[i]["e"].ToString());
         }
         if (array[i]["l"] != null)
         {
-          string price = array[i]["l"].ToString();
-          this.price.Add(price);
+          price.Add(array[i]["l"].ToString());
         }
         if (array[i]["c"] != null)
         {
-          string change = array[i]["c"].ToString();
-          changes.Add(change);
+          changes.Add(array[i]["c"].ToString());
         }
         if (array[i]["cp"] != null)
         {
-          string p = array[i]["cp"].ToString();
-          percentage.Add(p);
+          percentage.Add(array[i]["cp"].ToString());
         }
       }
       done = true;
