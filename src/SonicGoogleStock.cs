@@ -58,7 +58,7 @@ namespace SonicGoogleStock
         url += ","; url += market; url += ":"; url += searchitems[i];
       }
       // A literal # would otherwise start a URI fragment and cut off the rest of the query.
-      string url2 = url.Replace("#", "%23");
+      string escapedUrl = url.Replace("#", "%23");
       // Two flags drive a cycle: done is false while a request is in flight, runweb is false from
       // starting a request until its results are published. A new request starts only when both
       // are true.
@@ -68,7 +68,7 @@ namespace SonicGoogleStock
         WebClient client = new WebClient();
         client.OpenReadCompleted += new OpenReadCompletedEventHandler(OpenReadCompleted);
         Uri uri;
-        if (Uri.TryCreate(url2, UriKind.RelativeOrAbsolute, out uri))
+        if (Uri.TryCreate(escapedUrl, UriKind.RelativeOrAbsolute, out uri))
         {
           try
           {
@@ -134,11 +134,11 @@ namespace SonicGoogleStock
       reader.Dispose();
       // The response body starts with a comment marker; removing it leaves plain JSON array text
       // for JArray.Parse.
-      string final2 = final.Replace("// ", "");
+      string json = final.Replace("// ", "");
       JArray array;
       try
       {
-        array = JArray.Parse(final2);
+        array = JArray.Parse(json);
       }
       catch (Exception)
       {
